@@ -1,0 +1,2 @@
+name = "Big Map"
+version = "1.0"

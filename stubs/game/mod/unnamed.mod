@@ -1,0 +1,2 @@
+name = ""
+version = "0.3"
