@@ -17,8 +17,9 @@ namespace launcher.Tests
 		readonly string oldDirectory = Directory.GetCurrentDirectory();
 		readonly string gameFolder = Path.Combine(Path.GetTempPath(), "launcher-test-" + Guid.NewGuid().ToString("N"));
 
-		// The test's own game: a fixed -dlcmod answer, and other arguments recorded in args.txt.
-		const string Game = "#!/bin/sh\nif [ \"$1\" = \"-dlcmod\" ]; then\nprintf 'DLC:\\n*\\nNorth|north\\nbroken line\\nTrade|trade\\n*\\nMod:\\nBig Map|bigmap\\n*\\nSmall|small\\n*\\nDLC:\\n'\nexit 0\nfi\necho \"$*\" > args.txt\n";
+		// The test's own game: a fixed -dlcmod answer, and other arguments recorded in args.txt, which
+		// appears only once it is whole.
+		const string Game = "#!/bin/sh\nif [ \"$1\" = \"-dlcmod\" ]; then\nprintf 'DLC:\\n*\\nNorth|north\\nbroken line\\nTrade|trade\\n*\\nMod:\\nBig Map|bigmap\\n*\\nSmall|small\\n*\\nDLC:\\n'\nexit 0\nfi\necho \"$*\" > args.tmp && mv args.tmp args.txt\n";
 
 		public LauncherFormTests()
 		{
