@@ -256,6 +256,8 @@ namespace launcher
 				// on a full output pipe while we wait on it.
 				DLCModString = process.StandardOutput.ReadToEnd();
 				process.WaitForExit();
+				process.StandardOutput.Close();
+				process.Close();
 				
 				bHasCheckedForDLCMod = true;
 				
@@ -293,10 +295,12 @@ namespace launcher
 					if(line == "DLC:")
 					{
 						bIsReadingDlc = true;
+						bNextHasStar = false;
 					}
 					else if (line == "Mod:")
 					{
 						bIsReadingDlc = false;
+						bNextHasStar = false;
 					}
 					else if (line == "*")
 					{
@@ -349,7 +353,7 @@ namespace launcher
 				foreach(string line in lines)
 				{
 					
-					// Unlike AddDLC, a section header here also drops a pending star.
+					// As in AddDLC, a section header drops a pending star.
 					if(line == "DLC:")
 					{
 						bIsReadingMod = false;
@@ -423,46 +427,54 @@ namespace launcher
 				
 		       foreach (FileInfo current in modFiles)
 		       {
-		           FileStream fsMod = current.Open(FileMode.Open);
+		           FileStream fsMod = current.OpenRead();
 
-		           if (fsMod.CanRead)
+		           try
 		           {
-		               byte[] bytes = new byte[fsMod.Length];
-		               fsMod.Read(bytes, 0, (int)fsMod.Length);
-		               string mod = Encoding.ASCII.GetString(bytes);
-
-		               // The description is the text between the first two quotes after "name":
-		               // name = "Big Map" gives "Big Map".
-		               int indexName = mod.IndexOf("name");
-		               int startString = mod.IndexOf("\"", indexName);
-		               int endString = mod.IndexOf("\"", startString + 1);
-		               string modDesc = mod.Substring(startString + 1, endString - startString - 1);
-					   
-		               // Drops the 4-character ".mod" extension: "big.mod" gives "big".
-		               Mods[i++] = current.Name.Substring(0,current.Name.Length-4);
-		               
-		               if (modDesc != "")
+		               if (fsMod.CanRead)
 		               {
-		                   modComboBox.Items.Add(modDesc);
+		                   byte[] bytes = new byte[fsMod.Length];
+		                   fsMod.Read(bytes, 0, (int)fsMod.Length);
+		                   string mod = Encoding.ASCII.GetString(bytes);
+
+		                   // The description is the text between the first two quotes after "name":
+		                   // name = "Big Map" gives "Big Map".
+		                   int indexName = mod.IndexOf("name");
+		                   int startString = mod.IndexOf("\"", indexName);
+		                   int endString = mod.IndexOf("\"", startString + 1);
+		                   string modDesc = mod.Substring(startString + 1, endString - startString - 1);
+					   
+		                   // Drops the 4-character ".mod" extension: "big.mod" gives "big".
+		                   Mods[i++] = current.Name.Substring(0,current.Name.Length-4);
+		                   
+		                   if (modDesc != "")
+		                   {
+		                       modComboBox.Items.Add(modDesc);
+		                   }
+		                   else
+		                   {
+		                       modComboBox.Items.Add(current.Name.Substring(0,
+		                           current.Name.Length-4));
+		                   }
 		               }
 		               else
 		               {
 		                   modComboBox.Items.Add(current.Name.Substring(0,
-		                       current.Name.Length-4));
+		                           current.Name.Length-4));
 		               }
 		           }
-		           else
+		           finally
 		           {
-		               modComboBox.Items.Add(current.Name.Substring(0,
-		                       current.Name.Length-4));
+		               fsMod.Close();
 		           }
-
-		           fsMod.Close();
 		       }
             }
             catch
             {
 				Mods = new string[1];
+				// The combo box keeps only "Default", the one item that Mods still has a slot for.
+				modComboBox.Items.Clear();
+				modComboBox.Items.Add("Default");
             }
 			
        		// Index 0 ("Default") adds no -mod argument at launch.
@@ -561,6 +573,7 @@ namespace launcher
 			string Config = "";
 
 			Config = reader.ReadToEnd();
+			reader.Close();
 			
 			
 			InitializeComponent(Config);

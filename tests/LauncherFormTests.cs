@@ -111,7 +111,7 @@ namespace launcher.Tests
 			using(LauncherForm form = Start(config))
 			{
 				CheckedListBox[] lists = form.Controls.OfType<CheckedListBox>().ToArray();
-				// The star before "Mod:" is kept by the DLC list and dropped by the mod list.
+				// The star before "Mod:" is dropped by both lists.
 				Assert.Equal(new object[] { "North", "Trade" }, lists[0].Items.Cast<object>());
 				Assert.Equal(new[] { 0 }, lists[0].CheckedIndices.Cast<int>());
 				Assert.Equal(new object[] { "Big Map", "Small" }, lists[1].Items.Cast<object>());
@@ -125,12 +125,28 @@ namespace launcher.Tests
 			Directory.CreateDirectory("mod");
 			File.WriteAllText("mod/a.mod", "name = \"Big Map\"\n");
 			File.WriteAllText("mod/b.mod", "name = \"\"\n");
+			// A mod file that another program is reading is still listed.
+			using(File.OpenRead("mod/a.mod"))
 			using(LauncherForm form = Start("{\"objects\": [{\"comboBox\": {\"function\": \"mod\"}}]}"))
 			{
 				ComboBox box = form.Controls.OfType<ComboBox>().Single();
 				Assert.Equal("Default", box.Items[0]);
 				Assert.Equal(new[] { "Big Map", "b" }, box.Items.Cast<string>().Skip(1).OrderBy(i => i, StringComparer.Ordinal));
 				Assert.Equal(0, box.SelectedIndex);
+			}
+		}
+
+		[Fact]
+		public void ModFileWithoutANameLeavesOnlyDefault()
+		{
+			Directory.CreateDirectory("mod");
+			File.WriteAllText("mod/a.mod", "name = \"A\"\n");
+			File.WriteAllText("mod/b.mod", "name = \"B\"\n");
+			// The file that the launcher reads last, after a good one, has no name.
+			File.WriteAllText(new DirectoryInfo("mod").GetFiles("*.mod").Last().FullName, "version = \"1\"\n");
+			using(LauncherForm form = Start("{\"objects\": [{\"comboBox\": {\"function\": \"mod\"}}]}"))
+			{
+				Assert.Equal(new object[] { "Default" }, form.Controls.OfType<ComboBox>().Single().Items.Cast<object>());
 			}
 		}
 
