@@ -146,9 +146,7 @@ namespace launcher
 			newButton.Click += new EventHandler(ButtonFunction);
 			
 			
-			Hashtable Function;
-			
-			Function = (Hashtable) ButtonConfig["function"];
+			Hashtable Function = (Hashtable) ButtonConfig["function"];
 			// buttonFunctions runs parallel to buttons, one entry per button. It holds null when
 			// there is no "function" key, and a click then does nothing.
 			buttonFunctions.Add(Function);
@@ -487,7 +485,6 @@ namespace launcher
 			
 		private void InitializeComponent(string Config)
 		{
-			ComponentResourceManager resources = new ComponentResourceManager(typeof(LauncherForm));
 			SuspendLayout();
 			
 			buttons = new List<Button>();
@@ -570,9 +567,7 @@ namespace launcher
 			
 			StreamReader reader = File.OpenText(ParseConfig.AddOsPath("launcher/launcher.cfg"));
 			
-			string Config = "";
-
-			Config = reader.ReadToEnd();
+			string Config = reader.ReadToEnd();
 			reader.Close();
 			
 			
